@@ -171,8 +171,6 @@ namespace MCU_BTLDR
             // --- Process lines ---
             foreach (string msLine in lsLines)
             {
-                // An empty line has no first byte, so the start code check below would throw
-                // instead of returning a status.
                 sLine = msLine;
 
                 // Convert HEX data into byte array
@@ -182,7 +180,7 @@ namespace MCU_BTLDR
                 lbData = new List<byte>();
 
                 // Check start code
-                if (abData[0] != 0x3A) { return enumStatus.Error_HEX_WrongStartCode; }
+                if (abData.Length == 0 || abData[0] != 0x3A) { return enumStatus.Error_HEX_WrongStartCode; }
 
                 // Parse line and store closely in variables
                 iIndex = 1;
