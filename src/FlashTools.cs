@@ -539,17 +539,12 @@ namespace MCU_BTLDR
 
 
         /// <summary>
-        /// Replaces the text after the last dot. With no dot, iPositionDot stays 0, so the whole
-        /// name is replaced: "file" becomes ".hex".
+        /// Replaces the file name's extension, or appends one where it has none: "build/firmware"
+        /// becomes "build/firmware.hex".
         /// </summary>
         private string fReplaceExtension(string sFile, string sExtension)
         {
-            int iPositionDot = 0;
-            for (int i = 0; i < sFile.Length; i++)
-            {
-                if (sFile[i] == '.') { iPositionDot = i; }
-            }
-            return sFile.Substring(0, iPositionDot) + "." + sExtension;
+            return Path.ChangeExtension(sFile, sExtension);
         }
 
         #endregion
