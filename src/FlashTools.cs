@@ -185,6 +185,7 @@ namespace MCU_BTLDR
                 // Parse line and store closely in variables
                 iIndex = 1;
                 // The data count is read first because the expected line length depends on it.
+                if (abData.Length < 3) { return enumStatus.Error_HEX_DataLineLengthWrong; }
                 if (!fByteFromAscii(abData, iIndex, out bDataCount)) { return enumStatus.Error_HEX_AsciiParsingFailed; }
 
                 // Check length: (4 + 2 + (j) + 1) bytes
@@ -290,6 +291,7 @@ namespace MCU_BTLDR
 
                         if (tfERR_ESA_Ambiguity) { return enumStatus.Error_HEX_ExtendedSegmentAddressAmbiguous; }
                         tfERR_ESA_Ambiguity = true;
+                        if (bDataCount < 2) { return enumStatus.Error_HEX_DataLineLengthWrong; }
 
                         uiValue = fTwoBytesToUint(lbData, 0);
                         sLog += "RecordType='Extended segment address' Address='0x" + uiValue.ToString("X4") + "'";
@@ -305,6 +307,7 @@ namespace MCU_BTLDR
 
                         if (tfERR_SSA_Ambiguity) { return enumStatus.Error_HEX_StartSegmentAddressAmbigious; }
                         tfERR_SSA_Ambiguity = true;
+                        if (bDataCount < 4) { return enumStatus.Error_HEX_DataLineLengthWrong; }
 
                         uiValue = fTwoBytesToUint(lbData, 0);
                         sLog += "RecordType='Start segment address' CodeSegment='0x" + uiValue.ToString("X4") + "' Instruction pointer='" + fTwoBytesToUint(lbData, 2).ToString("X4") + "'";
@@ -320,6 +323,7 @@ namespace MCU_BTLDR
 
                         if (tfERR_ELA_Ambiguity) { return enumStatus.Error_HEX_ExtendedLinearAddressAmbigious; }
                         tfERR_ELA_Ambiguity = true;
+                        if (bDataCount < 2) { return enumStatus.Error_HEX_DataLineLengthWrong; }
 
                         uiValue = fTwoBytesToUint(lbData, 0);
                         sLog += "RecordType='Extended linear address' Address='0x" + uiValue.ToString("X4") + "'";
@@ -336,6 +340,7 @@ namespace MCU_BTLDR
                     case 0x05:
                         if (tfERR_SLA_Ambiguity) { return enumStatus.Error_HEX_StartLinearAddressAmbigious; }
                         tfERR_SLA_Ambiguity = true;
+                        if (bDataCount < 4) { return enumStatus.Error_HEX_DataLineLengthWrong; }
 
                         uiValue = fTwoBytesToUint(lbData, 0);
                         uint uiValue2 = fTwoBytesToUint(lbData, 2);
@@ -526,8 +531,8 @@ namespace MCU_BTLDR
 
 
         /// <summary>
-        /// Reads two bytes, big-endian, as a uint. A record with fewer than iStart + 2 data bytes
-        /// makes this throw.
+        /// Reads two bytes, big-endian, as a uint. The callers check first that the record holds
+        /// iStart + 2 data bytes.
         /// </summary>
         private uint fTwoBytesToUint(List<byte> lbData, int iStart)
         {
