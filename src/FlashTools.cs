@@ -60,7 +60,7 @@ namespace MCU_BTLDR
             }
             else if (File.Exists(sOutputFile))
             {
-                System.IO.File.Delete(sOutputFile);
+                File.Delete(sOutputFile);
             }
 
             // Start process: objcopy.exe
@@ -126,7 +126,6 @@ namespace MCU_BTLDR
             // bytes of all data records are concatenated with no gaps, so the records must be
             // contiguous.
             List<byte> lbData;
-            string sLine;
             string sLog;
             string sTemp;
             int iIndex;
@@ -169,12 +168,10 @@ namespace MCU_BTLDR
 
 
             // --- Process lines ---
-            foreach (string msLine in lsLines)
+            foreach (string sLine in lsLines)
             {
-                sLine = msLine;
-
                 // Convert HEX data into byte array
-                abData = System.Text.Encoding.ASCII.GetBytes(sLine);
+                abData = Encoding.ASCII.GetBytes(sLine);
 
                 // Initialise data list
                 lbData = new List<byte>();
@@ -199,7 +196,7 @@ namespace MCU_BTLDR
                 usAddress = bAddressHigh;
                 // High byte first: 0x12 and 0x34 become address 0x1234.
                 usAddress = (ushort)(usAddress << 8 );
-                usAddress = (ushort)(usAddress | (ushort)bAddressLow);
+                usAddress = (ushort)(usAddress | bAddressLow);
 
                 // Log string
                 sLog = sLine.PadRight(giPaddingWidth, ' ') + "  -->  ";
@@ -448,7 +445,7 @@ namespace MCU_BTLDR
                 return enumStatus.Error_IO_FileAlreadyExists;
             }
 
-            System.IO.File.WriteAllLines(sFile, asLog);
+            File.WriteAllLines(sFile, asLog);
 
             return enumStatus.Succesful;
         }
@@ -538,7 +535,7 @@ namespace MCU_BTLDR
         {
             uint uiValue = lbData[iStart];
             uiValue = uiValue << 8;
-            uiValue = uiValue | (uint)lbData[iStart + 1];
+            uiValue = uiValue | lbData[iStart + 1];
             return uiValue;
         }
 
