@@ -79,8 +79,8 @@ namespace MCU_BTLDR
 
             // Set parameters
             lbByteStream.AddRange(fBuildCommand(enumParameters.EntireDataLength, (uint)lbBinary.Count, ref bCounter));
-            lbByteStream.AddRange(fBuildCommand(enumParameters.ExtendedLinearAddress, (uint)usExtendedLinearAddress, ref bCounter));
-            lbByteStream.AddRange(fBuildCommand(enumParameters.Offset, (uint)usOffset, ref bCounter));
+            lbByteStream.AddRange(fBuildCommand(enumParameters.ExtendedLinearAddress, usExtendedLinearAddress, ref bCounter));
+            lbByteStream.AddRange(fBuildCommand(enumParameters.Offset, usOffset, ref bCounter));
 
             // Blocks
             iBlocks = lbBinary.Count / giBDataSize;
@@ -149,12 +149,12 @@ namespace MCU_BTLDR
         }
 
 
-        private List<byte> fBuildCommand(List<byte> abData, int iStart, ref byte bCounter)
+        private List<byte> fBuildCommand(List<byte> lbData, int iStart, ref byte bCounter)
         {
             List<byte> lb = new List<byte>();
 
             // Check how many bytes can be copied
-            int iBytesToCopy = abData.Count - iStart;
+            int iBytesToCopy = lbData.Count - iStart;
             if (iBytesToCopy > giBDataSize)
             {
                 iBytesToCopy = giBDataSize;
@@ -164,7 +164,7 @@ namespace MCU_BTLDR
 
             for (int i = 0; i < iBytesToCopy; i++)
             {
-                lb.Add(abData[iStart + i]);
+                lb.Add(lbData[iStart + i]);
             }
 
             fPaddingAndChecksum(ref lb);
